@@ -70,7 +70,11 @@ namespace KNmPdpreBD
             g_valueA = valueA;
             g_valueB = valueB;
             // The endpoint values are kept above so InicializaServer can build an equivalent
-            // channel after a connection failure.
+            // channel after a connection failure. The channel it replaces is aborted.
+            if (com != null)
+            {
+                (com as IClientChannel).Abort();
+            }
             com = new ServiceWrapper<IKNmPdpreWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -84,7 +88,6 @@ namespace KNmPdpreBD
         {
             object lbo;
             object lbo2;
-            object lbo3;
             try
             {
                 lbo = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -115,18 +118,10 @@ namespace KNmPdpreBD
                     return lbo2;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException t)
             {
-                InicializaServer();
-                lbo3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lbo3 == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lbo3;
-                }
+                // The server may have applied the delta already, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(t.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -560,9 +555,6 @@ namespace KNmPdpreBD
             object[] lboPar3;
             object[] lboPar4;
             int j2;
-            object[] lboPar5;
-            object[] lboPar6;
-            int j3;
 
             try
             {
@@ -583,13 +575,10 @@ namespace KNmPdpreBD
                 pDataOUT = lboPar4;
                 return (j2);
             }
-            catch (TimeoutException)
+            catch (TimeoutException t)
             {
-                InicializaServer();
-                lboPar5 = (object[])pDataIN;
-                j3 = com.EjecutarSQL(lboPar5, out lboPar6, out pStError);
-                pDataOUT = lboPar6;
-                return (j3);
+                // The server may have run the statement already, so it is not sent again.
+                throw new System.Runtime.InteropServices.COMException(t.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -29,7 +29,7 @@ namespace KactusDiscovery
             var factory = new ChannelFactory<T>(binding,
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
             KnownTypesBehavior.ApplyTo(factory.Endpoint.Contract);
-            Channel = (T)new FaultingChannelProxy(typeof(T), factory.CreateChannel(), binding.SendTimeout).GetTransparentProxy();
+            Channel = (T)new FaultingChannelProxy(typeof(T), factory.CreateChannel()).GetTransparentProxy();
         }
     }
 
@@ -43,13 +43,11 @@ namespace KactusDiscovery
     public class FaultingChannelProxy : RealProxy, IRemotingTypeInfo
     {
         private readonly object channel;
-        private readonly TimeSpan timeout;
         private bool faulted;
 
-        public FaultingChannelProxy(Type contract, object channel, TimeSpan timeout) : base(contract)
+        public FaultingChannelProxy(Type contract, object channel) : base(contract)
         {
             this.channel = channel;
-            this.timeout = timeout;
         }
 
         public string TypeName { get; set; }
@@ -80,7 +78,7 @@ namespace KactusDiscovery
             catch (TargetInvocationException e)
             {
                 Exception error = e.InnerException;
-                if (error is IOException || (error is TimeoutException && watch.Elapsed < timeout))
+                if (error is IOException || (error is TimeoutException && watch.Elapsed < ((IContextChannel)channel).OperationTimeout))
                 {
                     faulted = true;
                     error = new CommunicationException(error.Message, error);

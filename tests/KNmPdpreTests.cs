@@ -25,6 +25,7 @@ namespace KNmPdpreBD.Tests
             port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             StandInServer.ProviderNames = new[] { "Clientes", "Pedidos" };
+            StandInServer.Delay = TimeSpan.Zero;
             host = StandInServer.Open(port);
             client.Set_Appserver("localhost", port.ToString());
         }
@@ -40,6 +41,11 @@ namespace KNmPdpreBD.Tests
         {
             host.Abort();
             host = StandInServer.Open(port);
+        }
+
+        private IClientChannel Channel()
+        {
+            return (IClientChannel)typeof(KNmPdpre).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
         }
 
         private void Login()
@@ -156,6 +162,27 @@ namespace KNmPdpreBD.Tests
         }
 
         [Fact]
+        public void TimedOutWrites_AreNotSentAgain()
+        {
+            StandInServer.Delay = TimeSpan.FromSeconds(2);
+            int errorCount;
+            object ownerData = "od";
+            var calls = new Action[]
+            {
+                () => client.AS_ApplyUpdates("Clientes", "delta", 0, out errorCount, ref ownerData),
+                () => client.EjecutarSQL(new object[] { "INSERT" }, out dataOut, out error),
+            };
+            foreach (var call in calls)
+            {
+                Login();
+                Channel().OperationTimeout = TimeSpan.FromSeconds(1);
+                var e = Assert.Throws<COMException>(call);
+                Assert.EndsWith("por favor ingrese nuevamente", e.Message);
+                client.Set_Appserver("localhost", port.ToString());
+            }
+        }
+
+        [Fact]
         public void CallThatDoesNotReconnect_ReportsTheIdleTimeText()
         {
             Login();
@@ -184,7 +211,7 @@ namespace KNmPdpreBD.Tests
         [Fact]
         public void Dispose_ClosesTheChannelOrAbortsAFaultedOne()
         {
-            var channel = (IClientChannel)typeof(KNmPdpre).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            var channel = Channel();
             Login();
             client.Dispose();
             Assert.Equal(CommunicationState.Closed, channel.State);

@@ -14,6 +14,8 @@ namespace AppServer
     {
         /// <summary>The provider names that AS_GetProviderNames returns.</summary>
         public static string[] ProviderNames = new string[0];
+        /// <summary>How long AS_ApplyUpdates and EjecutarSQL take, so a caller's timeout can be tried.</summary>
+        public static TimeSpan Delay = TimeSpan.Zero;
         private bool logged;
 
         public static ServiceHost Open(int port)
@@ -57,6 +59,7 @@ namespace AppServer
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             CheckLogin();
+            System.Threading.Thread.Sleep(Delay);
             ErrorCount = 0;
             OwnerData = new object[] { ProviderName, Delta, MaxErrors, OwnerData };
             return null;
@@ -137,6 +140,7 @@ namespace AppServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             CheckLogin();
+            System.Threading.Thread.Sleep(Delay);
             pDataOUT = pDataIN;
             pStError = "";
             return pDataIN.Length;
