@@ -87,7 +87,6 @@ namespace KNmPdpreBD
                                        ref object OwnerData)
         {
             object lbo;
-            object lbo2;
             try
             {
                 lbo = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -108,14 +107,14 @@ namespace KNmPdpreBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                lbo2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lbo2 == null)
+                lbo = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (lbo == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return lbo2;
+                    return lbo;
                 }
             }
             catch (TimeoutException t)
@@ -155,8 +154,6 @@ namespace KNmPdpreBD
                 lboPar[0] = Params;
             }
             object lbo;
-            object lbo2;
-            object lbo3;
             try
             {
                 lbo = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lboPar, ref OwnerData);
@@ -172,16 +169,16 @@ namespace KNmPdpreBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                lbo2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lboPar, ref OwnerData);
+                lbo = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lboPar, ref OwnerData);
                 Params = "";
-                return lbo2;
+                return lbo;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                lbo3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lboPar, ref OwnerData);
+                lbo = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lboPar, ref OwnerData);
                 Params = "";
-                return lbo3;
+                return lbo;
             }
             catch (Exception e)
             {
@@ -552,9 +549,6 @@ namespace KNmPdpreBD
             object[] lboPar;
             object[] lboPar2;
             int j;
-            object[] lboPar3;
-            object[] lboPar4;
-            int j2;
 
             try
             {
@@ -570,10 +564,10 @@ namespace KNmPdpreBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                lboPar3 = (object[])pDataIN;
-                j2 = com.EjecutarSQL(lboPar3, out lboPar4, out pStError);
-                pDataOUT = lboPar4;
-                return (j2);
+                lboPar = (object[])pDataIN;
+                j = com.EjecutarSQL(lboPar, out lboPar2, out pStError);
+                pDataOUT = lboPar2;
+                return (j);
             }
             catch (TimeoutException t)
             {
