@@ -346,9 +346,8 @@ namespace KNmPdpreBD
                 g_data_in = p_data_in;
                 // g_data_in is stored before the cast and the call, so a later reconnect replays
                 // exactly this input even if this login fails.
-                object[] lboPar = (object[])p_data_in;
                 object[] lboPar2;
-                int retorno = com.ProgramLogin(lboPar, out lboPar2, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out lboPar2, out p_txtError);
                 p_data_out = lboPar2;
                 //Se le envía el resultado
                 return retorno;
@@ -472,9 +471,8 @@ namespace KNmPdpreBD
         {
             try
             {
-                object[] lboPar = (object[])pArrPrograma;
                 object[] lboPar2;
-                com.BuscarPathProgramaArreglo(lboPar, pStParams, pStTipUsua, pStCodUsua, out lboPar2);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out lboPar2);
                 pDataOUT = lboPar2;
             }
             catch (FaultException fe)
@@ -498,9 +496,7 @@ namespace KNmPdpreBD
         {
             try
             {
-                object[] lboPar = (object[])pDataIN;
-                int j = com.GenerarRMT(lboPar);
-                return (j);
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fe)
             {
@@ -524,8 +520,7 @@ namespace KNmPdpreBD
         {
             try
             {
-                object[] lboPar = (object[])pDataIN;
-                com.AsignaEmpresa(lboPar);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fe)
             {
@@ -546,14 +541,12 @@ namespace KNmPdpreBD
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] lboPar;
             object[] lboPar2;
             int j;
 
             try
             {
-                lboPar = (object[])pDataIN;
-                j = com.EjecutarSQL(lboPar, out lboPar2, out pStError);
+                j = com.EjecutarSQL((object[])pDataIN, out lboPar2, out pStError);
                 pDataOUT = lboPar2;
                 return (j);
             }
@@ -564,8 +557,7 @@ namespace KNmPdpreBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                lboPar = (object[])pDataIN;
-                j = com.EjecutarSQL(lboPar, out lboPar2, out pStError);
+                j = com.EjecutarSQL((object[])pDataIN, out lboPar2, out pStError);
                 pDataOUT = lboPar2;
                 return (j);
             }
@@ -585,9 +577,8 @@ namespace KNmPdpreBD
         {
             try
             {
-                object[] lboPar = (object[])pDataIn;
                 object[] lboPar2;
-                int retorno = com.DiviPol(lboPar, out lboPar2, out pStError);
+                int retorno = com.DiviPol((object[])pDataIn, out lboPar2, out pStError);
                 pDataOut = lboPar2;
                 //Se le envía el resultado
                 return retorno;
