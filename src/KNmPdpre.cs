@@ -346,9 +346,9 @@ namespace KNmPdpreBD
                 g_data_in = p_data_in;
                 // g_data_in is stored before the cast and the call, so a later reconnect replays
                 // exactly this input even if this login fails.
-                object[] lboPar2;
-                int retorno = com.ProgramLogin((object[])p_data_in, out lboPar2, out p_txtError);
-                p_data_out = lboPar2;
+                object[] lboPar;
+                int retorno = com.ProgramLogin((object[])p_data_in, out lboPar, out p_txtError);
+                p_data_out = lboPar;
                 //Se le envía el resultado
                 return retorno;
 
@@ -471,9 +471,9 @@ namespace KNmPdpreBD
         {
             try
             {
-                object[] lboPar2;
-                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out lboPar2);
-                pDataOUT = lboPar2;
+                object[] lboPar;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out lboPar);
+                pDataOUT = lboPar;
             }
             catch (FaultException fe)
             {
@@ -541,13 +541,13 @@ namespace KNmPdpreBD
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] lboPar2;
+            object[] lboPar;
             int j;
 
             try
             {
-                j = com.EjecutarSQL((object[])pDataIN, out lboPar2, out pStError);
-                pDataOUT = lboPar2;
+                j = com.EjecutarSQL((object[])pDataIN, out lboPar, out pStError);
+                pDataOUT = lboPar;
                 return (j);
             }
             catch (FaultException fe)
@@ -557,8 +557,8 @@ namespace KNmPdpreBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                j = com.EjecutarSQL((object[])pDataIN, out lboPar2, out pStError);
-                pDataOUT = lboPar2;
+                j = com.EjecutarSQL((object[])pDataIN, out lboPar, out pStError);
+                pDataOUT = lboPar;
                 return (j);
             }
             catch (TimeoutException t)
@@ -577,9 +577,9 @@ namespace KNmPdpreBD
         {
             try
             {
-                object[] lboPar2;
-                int retorno = com.DiviPol((object[])pDataIn, out lboPar2, out pStError);
-                pDataOut = lboPar2;
+                object[] lboPar;
+                int retorno = com.DiviPol((object[])pDataIn, out lboPar, out pStError);
+                pDataOut = lboPar;
                 //Se le envía el resultado
                 return retorno;
 
