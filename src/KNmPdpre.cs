@@ -144,7 +144,7 @@ namespace KNmPdpreBD
             object[] lboPar;
             // The service expects an array. A single value is wrapped, so 5 is sent as { 5 },
             // while an existing object[] is passed through unchanged.
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 lboPar = (object[])Params;
             }
